@@ -45,7 +45,7 @@ namespace ManageAWL
 			return null;
 		}
 
-		sExecutableName = Path.GetDirectoryName( sExecutableName ) + @"\";
+		sExecutableName = Path.GetDirectoryName( sExecutableName ) + Path.DirectorySeparatorChar;
 
 		return sExecutableName;
 	}
@@ -54,7 +54,7 @@ namespace ManageAWL
 	{
 		int iReturn = 1;
 		string sPath = ModulePath();
-		string sAWLPath = sPath + @"configv8\lists\wdbsenderawl.dat";
+		string sAWLPath = Path.Combine( sPath, "configv8", "lists", "wdbsenderawl.dat" );
 
 		if( bExtra )
 		{
