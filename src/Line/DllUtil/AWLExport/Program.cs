@@ -81,8 +81,8 @@ namespace ManageAWL
 				return 1;
 			}
 
-			pWDB = (wdbnet20.IWDB)new wdbnet20.WDBFileClass();
-			pWDBRec = (wdbnet20.WDBRec)new wdbnet20.WDBRecClass();
+			pWDB = new wdbnet20.WDBFileClass();
+			pWDBRec = new wdbnet20.WDBRecClass();
 
 			pWDB.Initialize( sAWLPath, AWL_INITFLAGS );
 
@@ -92,7 +92,7 @@ namespace ManageAWL
 
 				while( true )
 				{
-					pAWL = (wdbnet20.IWDBCollection)((wdbnet20.IWDBRec)pWDBRec).get_PropDat( WDBID_AWLCOLLECTION );
+					pAWL = (wdbnet20.IWDBCollection)pWDBRec.get_PropDat( WDBID_AWLCOLLECTION );
 
 					if( pAWL.Count == 1 )
 					{
